@@ -60,7 +60,7 @@ namespace CryptageQUAMERA
                {
                    if (i % 2 == 1)
                    {
-                       _tempStr = _tempStr + _clef[lgClef / 2 + i / 2 - 1].ToString();
+                       _tempStr = _tempStr + _clef[(lgClef - 1) / 2 + i / 2].ToString();
                    }
                    else
                    {

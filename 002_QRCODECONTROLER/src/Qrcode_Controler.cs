@@ -40,9 +40,6 @@ namespace QRCODE_CONTROLER
             if (null == _paramAppQrcode)
             {
                 _paramAppQrcode = GetParamQRCODE();
-                // These fixed values replace whatever range was loaded from storage.
-                _paramAppQrcode.OFFUSCATION_APHA = 50000;
-                _paramAppQrcode.OFFUSCATION_BETA = 50500;
             }
             return _paramAppQrcode;
         }
@@ -173,8 +170,7 @@ namespace QRCODE_CONTROLER
         public static string SendMails()
         {
             string result = string.Empty;
-            // The badge range comes from the cached settings, which getParamAppQrcode always sets
-            // to 50000 to 50500, so saved range values are never used here.
+            // The badge range comes from the cached settings, as last saved.
             ICollection<IndividuInfo> individuEligible = GetIndividuEligible(getParamAppQrcode().OFFUSCATION_APHA, getParamAppQrcode().OFFUSCATION_BETA);
             if (null == individuEligible)
             {
