@@ -11,12 +11,14 @@ SQL
 export PGPASSWORD=qrcode PGOPTIONS="-c client_min_messages=warning"
 psql -q -h localhost -U qrcode qrcode -f 003_QRCODE_DAL/schema.sql
 rm -rf run/maildir && mkdir -p run
-[ -f run/cert.pem ] || openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj /CN=localhost \
-    -addext subjectAltName=DNS:localhost -keyout run/key.pem -out run/cert.pem 2> /dev/null
-cert-sync --quiet --user run/cert.pem
+# One certificate for this user, made once, so that every checkout's stand-in shows the one Mono trusts.
+CERT=~/.config/qrcode-smtp
+[ -f $CERT/cert.pem ] || (mkdir -p $CERT && openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj /CN=localhost \
+    -addext subjectAltName=DNS:localhost -keyout $CERT/key.pem -out $CERT/cert.pem 2> /dev/null)
+cert-sync --quiet --user $CERT/cert.pem
 pkill -f stubs/smtp_server.py || true
-read -r HOST PORT USER PASSWORD <<< "$(psql -Atq -F ' ' -h localhost -U qrcode qrcode \
+read -r HOST PORT LOGIN PASSWORD <<< "$(psql -Atq -F ' ' -h localhost -U qrcode qrcode \
     -c 'SELECT host, port, credential_user_name, credential_user_password FROM mail_provider')"
-nohup /usr/bin/python3 stubs/smtp_server.py "$HOST" "$PORT" "$USER" "$PASSWORD" run/maildir run/cert.pem run/key.pem \
+nohup /usr/bin/python3 stubs/smtp_server.py "$HOST" "$PORT" "$LOGIN" "$PASSWORD" run/maildir $CERT/cert.pem $CERT/key.pem \
     > run/smtp.log 2>&1 &
 timeout 10 bash -c "until (: < /dev/tcp/$HOST/$PORT) 2> /dev/null; do sleep 0.2; done"
