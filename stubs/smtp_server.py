@@ -22,7 +22,7 @@ context.load_cert_chain(cert, key)
 
 def authenticate(server, session, envelope, mechanism, auth_data):
     return AuthResult(success=getattr(auth_data, 'login', None) == user.encode()
-                      and auth_data.password == password.encode())
+                      and auth_data.password == password.encode(), handled=False)
 
 
 Controller(Mailbox(maildir), hostname=host, port=int(port), tls_context=context, require_starttls=True,
