@@ -21,7 +21,7 @@ context.load_cert_chain(cert, key)
 
 
 def authenticate(server, session, envelope, mechanism, auth_data):
-    return AuthResult(success=getattr(auth_data, 'login', None) == user.encode()
+    return AuthResult(success=auth_data.login == user.encode()
                       and auth_data.password == password.encode(), handled=False)
 
 
