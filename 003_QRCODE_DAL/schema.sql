@@ -5,7 +5,8 @@ CREATE TABLE individu (
     num_badge integer PRIMARY KEY,
     nom text, prenom text, regime text, division text,
     responsable text, responsable_mail text,
-    adresse1 text, adresse2 text, code_postal text, ville text
+    adresse1 text, adresse2 text, code_postal text, ville text,
+    session text, pass text
 );
 
 CREATE TABLE individu_qrcode_sended (

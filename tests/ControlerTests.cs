@@ -25,8 +25,8 @@ namespace QRCODE_TESTS
                 new NpgsqlCommand("DELETE FROM individu WHERE num_badge >= 90000", connexion).ExecuteNonQuery();
                 foreach (int badge in badges)
                 {
-                    NpgsqlCommand commande = new NpgsqlCommand("INSERT INTO individu (num_badge, nom, prenom, responsable_mail) "
-                        + "VALUES (@badge, 'NOM' || @badge, 'Prenom', 'chef' || @badge || '@localhost')", connexion);
+                    NpgsqlCommand commande = new NpgsqlCommand("INSERT INTO individu (num_badge, nom, prenom, responsable_mail, ville, session, pass) "
+                        + "VALUES (@badge, 'NOM' || @badge, 'Prenom', 'chef' || @badge || '@localhost', 'Ville', 'S' || @badge, 'P' || @badge)", connexion);
                     commande.Parameters.AddWithValue("badge", badge);
                     commande.ExecuteNonQuery();
                 }

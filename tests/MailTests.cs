@@ -47,7 +47,7 @@ namespace QRCODE_TESTS
             {
                 OFFUSCATION_APHA = from,
                 OFFUSCATION_BETA = to,
-                LETTRE_TYPE = "Lettre [NOM] [BADGE] [DATE].",
+                LETTRE_TYPE = "Lettre [NOM] [BADGE] [SESSION] [PASS] [DATE].",
                 OBJET_MAIL = "Code test"
             });
         }
@@ -65,7 +65,7 @@ namespace QRCODE_TESTS
             Assert.Matches("(?m)^From: qrcode@localhost\r?$", message);
             Assert.Matches("(?m)^To: chef90001@localhost\r?$", message);
             Assert.Matches("(?m)^Subject: Code test\r?$", message);
-            Assert.Contains("Lettre NOM90001 90001 " + DateTime.Now.ToString("d MMMM yyyy", new CultureInfo("fr-FR")) + ".", Texte(message));
+            Assert.Contains("Lettre NOM90001 90001 S90001 P90001 " + DateTime.Now.ToString("d MMMM yyyy", new CultureInfo("fr-FR")) + ".", Texte(message));
             string image = Regex.Match(message, "image/jpeg.*?\r?\n\r?\n([A-Za-z0-9+/=\r\n]+)", RegexOptions.Singleline | RegexOptions.IgnoreCase).Groups[1].Value;
             using (Bitmap bitmap = new Bitmap(new MemoryStream(Convert.FromBase64String(image))))
             {

@@ -269,8 +269,8 @@ namespace QRCODE_CONTROLER
                           Replace("[ADRESSE2]", individu.Adress2).
                           Replace("[CPOSTAL]", individu.CodePostal).
                           Replace("[VILLE]", individu.Ville).
-                          Replace("[SESSION]", individu.Ville).
-                          Replace("[PASS]", individu.Ville).
+                          Replace("[SESSION]", individu.Session).
+                          Replace("[PASS]", individu.Pass).
                           Replace("[DATE]", DateTime.Now.ToString("d MMMM yyy", System.Globalization.CultureInfo.CreateSpecificCulture("fr-FR")));
         }
 

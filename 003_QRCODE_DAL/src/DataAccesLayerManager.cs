@@ -16,7 +16,7 @@ namespace QRCODE_DAL
     {
         #region Param
         const string SELECT_INDIVIDU = "SELECT i.num_badge, i.nom, i.prenom, i.regime, i.division, i.responsable, "
-            + "i.responsable_mail, i.adresse1, i.adresse2, i.code_postal, i.ville FROM individu i ";
+            + "i.responsable_mail, i.adresse1, i.adresse2, i.code_postal, i.ville, i.session, i.pass FROM individu i ";
         #endregion
 
         #region static methode
@@ -164,7 +164,9 @@ namespace QRCODE_DAL
                 Adress1 = r[7] as string,
                 Adress2 = r[8] as string,
                 CodePostal = r[9] as string,
-                Ville = r[10] as string
+                Ville = r[10] as string,
+                Session = r[11] as string,
+                Pass = r[12] as string
             };
         }
 

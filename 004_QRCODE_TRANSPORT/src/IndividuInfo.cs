@@ -17,6 +17,8 @@ namespace QRCODE_TRANSPORT
         public string Adress2 { get; set; }
         public string CodePostal { get; set; }
         public string Ville { get; set; }
+        public string Session { get; set; }
+        public string Pass { get; set; }
         #endregion
     }
 }
