@@ -73,11 +73,13 @@ namespace QRCODE_TESTS
             }
         }
 
-        [Fact]
-        public void SendMail_WithoutManagerMail_SendsNothing()
+        [Theory]
+        [InlineData(null)]
+        [InlineData("pas une adresse")]
+        public void SendMail_WithoutManagerMail_SendsNothing(string responsableMail)
         {
             IndividuInfo individu = ControlerTests.Individus(90001)[0];
-            individu.ResponsableMail = null;
+            individu.ResponsableMail = responsableMail;
             bool envoye = true;
 
             Assert.Empty(Recus(() => envoye = Qrcode_Controler.SendMail(Qrcode_Controler.getParamAppQrcode(), individu)));

@@ -164,7 +164,10 @@ namespace QRCODE_CONTROLER
                 Height = 600,
                 Width = 600
             };
-            saveImage(writer.Write(code), code);
+            using (Bitmap image = writer.Write(code))
+            {
+                saveImage(image, code);
+            }
         }
 
         public static string SendMails()
@@ -204,9 +207,8 @@ namespace QRCODE_CONTROLER
             // The path must match the one saveImage writes to, since both build it from
             // AssemblyDirectory, "Shape", the code and ".jpg".
             string path = Path.Combine(AssemblyDirectory, $@"Shape{code}.jpg");
-            // An image from an earlier send may still be locked by an undisposed Bitmap or
-            // LinkedResource; collecting and running finalizers releases those handles so the
-            // delete can succeed.
+            // An image from an earlier send is deleted first; collecting and running finalizers
+            // releases any handle that an undisposed object may still hold on it.
             if(File.Exists(path)==true)
             {
                 GC.Collect();
@@ -225,7 +227,6 @@ namespace QRCODE_CONTROLER
             var attachment = new System.Net.Mail.Attachment(path);
             attachment.ContentDisposition.Inline = true;
             msg.From = new MailAddress(Qrcode_Controler.getMailProvider().FromEmail);
-            msg.To.Add(new MailAddress(individu.ResponsableMail)); 
 
             msg.Subject = paramApp.OBJET_MAIL;
 
@@ -235,6 +236,7 @@ namespace QRCODE_CONTROLER
 
             try
             {
+                msg.To.Add(new MailAddress(individu.ResponsableMail));
                 using (SmtpClient smtp = new SmtpClient(getMailProvider().HOST, getMailProvider().Port))
                 {
                     smtp.UseDefaultCredentials = false;
@@ -250,6 +252,14 @@ namespace QRCODE_CONTROLER
             catch
             {
                 result = false;
+            }
+            finally
+            {
+                // Mono's MailMessage.Dispose leaves its views and attachments open, so they are
+                // disposed as well, which releases the image file.
+                plainView.Dispose();
+                attachment.Dispose();
+                msg.Dispose();
             }
             return result;
         }
