@@ -9,7 +9,7 @@ SELECT 'CREATE ROLE qrcode LOGIN PASSWORD ''qrcode''' WHERE NOT EXISTS (SELECT F
 SELECT 'CREATE DATABASE qrcode OWNER qrcode' WHERE NOT EXISTS (SELECT FROM pg_database WHERE datname = 'qrcode')\gexec
 SQL
 export PGPASSWORD=qrcode PGOPTIONS="-c client_min_messages=warning"
-psql -q -h localhost -U qrcode qrcode -f 003_QRCODE_DAL/schema.sql
+psql -q -h localhost -U qrcode qrcode -f QRCODE_DAL/schema.sql
 rm -rf run/maildir && mkdir -p run
 # One certificate for this user, made once, so that every checkout's stand-in shows the one Mono trusts.
 CERT=~/.config/qrcode-smtp
