@@ -15,12 +15,10 @@ namespace CryptageQUAMERA
 
            for (int i = lgval - 1; i >= 0; i--)
            {
-               int c = (int)val[i];
-               _tempInt = c - 36;
+               _tempInt = val[i] - 36;
                for (int j = _clef.Length - 1; j >= 0; j--)
                {
-                   int k = (int)_clef[j];
-                   _tempInt -= (k - 10);
+                   _tempInt -= _clef[j] - 10;
                    while (_tempInt < 0)
                        _tempInt += 10;
                }
@@ -35,7 +33,7 @@ namespace CryptageQUAMERA
            _clef = _cr;
            int lgClef = _clef.Length;
 
-           int _sttOrder = (int)_clef[_clef.Length-1] - 48;
+           int _sttOrder = _clef[_clef.Length-1] - 48;
 
            string _tempStr = "";
 
@@ -74,7 +72,7 @@ namespace CryptageQUAMERA
            {
                if (_tempStr[i] != ' ')
                {
-                   badge += (_tempStr[i]).ToString();
+                   badge += _tempStr[i].ToString();
                }
            }
            badge +=  ((char)(_sttOrder + 48)).ToString();
@@ -86,7 +84,7 @@ namespace CryptageQUAMERA
 
            string val = string.Empty;
 
-           int stt = ((int)Badge[Badge.Length - 1] - 48);
+           int stt = Badge[Badge.Length - 1] - 48;
            string _tempStr = string.Empty;
 
            if (stt >= 0 && stt <= 4)
@@ -129,12 +127,12 @@ namespace CryptageQUAMERA
 
            for (int i = 0; i < _tempStr.Length - 1; i++)
            {
-               int v = (int)_tempStr[i];
+               int v = _tempStr[i];
                
 
                for (int j = i + 1; j < _tempStr.Length; j++)
                {
-                   v = (int)v + (int)_tempStr[j] + 10;
+                   v = v + _tempStr[j] + 10;
 
                }
                v = v % 10;
