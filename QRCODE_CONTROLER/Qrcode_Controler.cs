@@ -188,7 +188,7 @@ namespace QRCODE_CONTROLER
                     Qrcode_Controler.AddIndividuQrcodeSended(i);
                 }
             });
-            return result; ;
+            return result;
         }
 
         public static bool SendMail(QRCODE_DAL.ParamAppQrcode paramApp, IndividuInfo individu)
@@ -268,8 +268,7 @@ namespace QRCODE_CONTROLER
         {
             // ReplaceTags throws if content is null, and a tag whose value is null is replaced by
             // an empty string.
-            string result = new string(content.ToCharArray());
-            return result.Replace("[NOM]", individu.Nom).
+            return content.Replace("[NOM]", individu.Nom).
                           Replace("[PRENOM]", individu.Prenom).
                           Replace("[REGIME]", individu.Regime).
                           Replace("[DIVISION]", individu.Division).
@@ -288,14 +287,12 @@ namespace QRCODE_CONTROLER
         {
             var encoder = GetEncoderInfo("image/jpeg");
             // Create an Encoder object based on the GUID
-
             // for the Quality parameter category.
             System.Drawing.Imaging.Encoder enc = System.Drawing.Imaging.Encoder.Quality;
 
             // Create an EncoderParameters object.
             // An EncoderParameters object has an array of EncoderParameter
             // objects. In this case, there is only one
-
             // EncoderParameter object in the array.
             EncoderParameters encoderParams = new EncoderParameters(1);
 
