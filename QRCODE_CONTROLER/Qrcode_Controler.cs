@@ -198,7 +198,7 @@ namespace QRCODE_CONTROLER
             {
                 return result;
             }
-            AlternateView plainView = AlternateView.CreateAlternateViewFromString(
+            AlternateView htmlView = AlternateView.CreateAlternateViewFromString(
         "<html><body><div>" + ReplaceTags(paramApp.LETTRE_TYPE, individu) + "</div></body></html>", null, "text/html");
 
             // The badge is wrapped in fixed digits before encryption, so the same badge always
@@ -221,9 +221,9 @@ namespace QRCODE_CONTROLER
             LinkedResource image = new LinkedResource(path, "image/jpeg");
 
             image.ContentId = Guid.NewGuid().ToString();
-            plainView.LinkedResources.Add(image);
+            htmlView.LinkedResources.Add(image);
             MailMessage msg = new MailMessage();
-            msg.AlternateViews.Add(plainView);
+            msg.AlternateViews.Add(htmlView);
             var attachment = new System.Net.Mail.Attachment(path);
             attachment.ContentDisposition.Inline = true;
             msg.From = new MailAddress(Qrcode_Controler.getMailProvider().FromEmail);
@@ -257,7 +257,7 @@ namespace QRCODE_CONTROLER
             {
                 // Mono's MailMessage.Dispose leaves its views and attachments open, so they are
                 // disposed as well, which releases the image file.
-                plainView.Dispose();
+                htmlView.Dispose();
                 attachment.Dispose();
                 msg.Dispose();
             }
